@@ -141,7 +141,10 @@ namespace GPIOExample
                             {
                                 Console.WriteLine("\nSet Direction:\n");
                                 Console.Write("Set Value (0x0 or 0xFF): ");
-                            } while (!UInt32.TryParse(Console.ReadLine(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out AllDir));
+                                inchar = Console.ReadLine();
+                                if (inchar != null && inchar.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                                    inchar = inchar.Substring(2);
+                            } while (!UInt32.TryParse(inchar, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out AllDir));
 
                             drv.SetAllDirInOut(AllDir);
                             stat = drv.GetDirInOut(pin);
@@ -162,7 +165,10 @@ namespace GPIOExample
                             {
                                 Console.WriteLine("\nSet Level:\n");
                                 Console.Write("Set Value (0x0~0xFF): ");
-                            } while (!UInt32.TryParse(Console.ReadLine(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out AllStatus));
+                                inchar = Console.ReadLine();
+                                if (inchar != null && inchar.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                                    inchar = inchar.Substring(2);
+                            } while (!UInt32.TryParse(inchar, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out AllStatus));
 
                             drv.SetIOAllStatus(AllStatus);
                             stat = drv.GetDirInOut(pin);

@@ -89,9 +89,9 @@ namespace GPIOExample.Tests
         }
 
         [Fact]
-        public void SetAllDirections_IsReadBack_AndAsksAgainForInputThatIsNotHex()
+        public void SetAllDirections_TakesTheHexPrefix_AndAsksAgainForInputThatIsNotHex()
         {
-            var output = Run("6\nzz\n5A\n5\n\n0\n").Output;
+            var output = Run("6\nzz\n0x5A\n5\n\n0\n").Output;
 
             Assert.Equal(2, Count(output, "Set Value (0x0 or 0xFF): "));
             Assert.Contains("All Pins' Directions: 0x5A", output);
@@ -99,11 +99,12 @@ namespace GPIOExample.Tests
         }
 
         [Fact]
-        public void SetAllStatus_IsReadBack()
+        public void SetAllStatus_IsReadBack_WithOrWithoutTheHexPrefix()
         {
-            var output = Run("8\nA5\n7\n\n0\n").Output;
+            var output = Run("8\nA5\n7\n\n8\n0X3D\n7\n\n0\n").Output;
 
             Assert.Contains("All Pins' Status: 0xA5", output);
+            Assert.Contains("All Pins' Status: 0x3D", output);
             Assert.Contains("Level     : 1", LastScreen(output));
         }
 
