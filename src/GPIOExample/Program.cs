@@ -24,12 +24,11 @@ namespace GPIOExample
             }
             if (drv.handle != (IntPtr)INVALID_HANDLE_VALUE)
             {
-                UInt32 uTotalCount = 0;
-                uTotalCount = drv.GetGPIOCount();       // Get GPIO counts
+                UInt32 uTotalCount = drv.GetGPIOCount();       // Get GPIO counts
                 Boolean loop = true;
 
                 string inchar = "";
-                UInt32 uNYQ;
+                UInt32 uPinNumber;
                 string dirstate, pinstate;
                 UInt32 pin = 0;
 
@@ -60,9 +59,7 @@ namespace GPIOExample
                     inchar = Console.ReadLine();
 
                     UInt32 Dir;
-                    Boolean Dare;
                     UInt32 Level;
-                    Boolean Lare;
                     UInt32 AllDir;
                     UInt32 AllStatus;
 
@@ -78,10 +75,10 @@ namespace GPIOExample
                             do
                             {
                                 Console.Write("\nPin Number (0 ~ " + (uTotalCount - 1) + "): ");
-                                if (!UInt32.TryParse(Console.ReadLine(), out uNYQ))
-                                    uNYQ = uTotalCount;
-                            } while (uNYQ < 0 || uNYQ > uTotalCount - 1);
-                            pin = uNYQ;
+                                if (!UInt32.TryParse(Console.ReadLine(), out uPinNumber))
+                                    uPinNumber = uTotalCount;
+                            } while (uPinNumber < 0 || uPinNumber > uTotalCount - 1);
+                            pin = uPinNumber;
                             stat = drv.GetDirInOut(pin);             // Get pin direction
                             dirstate = stat.ToString();
 
@@ -97,8 +94,7 @@ namespace GPIOExample
                                     Dir = 2;
                             } while ((Dir != 0) && (Dir != 1));
 
-                            Dare = (Dir == 1) ? true : false;
-                            drv.SetDirInOut(pin, Dare);
+                            drv.SetDirInOut(pin, Dir == 1);
 
                             stat = drv.GetDirInOut(pin);
                             dirstate = stat.ToString();
@@ -113,8 +109,7 @@ namespace GPIOExample
                                 if (!UInt32.TryParse(Console.ReadLine(), out Level))
                                     Level = 2;
                             } while ((Level != 0) && (Level != 1));
-                            Lare = (Level == 1) ? true : false;
-                            drv.SetIOStatus(pin, Lare);
+                            drv.SetIOStatus(pin, Level == 1);
 
                             stat = drv.GetDirInOut(pin);
                             dirstate = stat.ToString();
