@@ -298,7 +298,7 @@ namespace Advantech.Win32.Driver
 
             Boolean state = false;
 
-            uint OutCount = 0xFF;
+            uint OutDir = 0xFF;
             if (handle != (IntPtr)INVALID_HANDLE_VALUE)
             {
                 uint ReturnedLength = 0;
@@ -320,7 +320,7 @@ namespace Advantech.Win32.Driver
                             ref ReturnedLength,
                             IntPtr.Zero);
                     GPIOAllDirData = (GPIO_ALL_DIR_DATA)Marshal.PtrToStructure(OutBuffer, typeof(GPIO_ALL_DIR_DATA));
-                    OutCount = GPIOAllDirData.Direction;
+                    OutDir = GPIOAllDirData.Direction;
                 }
                 finally
                 {
@@ -337,7 +337,7 @@ namespace Advantech.Win32.Driver
                 return 0;
 
 
-            return OutCount;
+            return OutDir;
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace Advantech.Win32.Driver
 
             Boolean state = false;
 
-            uint OutCount = 0xFF;
+            uint OutStatus = 0xFF;
             if (handle != (IntPtr)INVALID_HANDLE_VALUE)
             {
                 uint ReturnedLength = 0;
@@ -414,7 +414,7 @@ namespace Advantech.Win32.Driver
                             ref ReturnedLength,
                             IntPtr.Zero);
                     GPIOAllStatusData = (GPIO_ALL_STATUS_DATA)Marshal.PtrToStructure(OutBuffer, typeof(GPIO_ALL_STATUS_DATA));
-                    OutCount = GPIOAllStatusData.Status;
+                    OutStatus = GPIOAllStatusData.Status;
                 }
                 finally
                 {
@@ -431,7 +431,7 @@ namespace Advantech.Win32.Driver
                 return 0;
 
 
-            return OutCount;
+            return OutStatus;
         }
 
         /// <summary>
